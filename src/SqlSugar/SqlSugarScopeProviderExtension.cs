@@ -3,8 +3,6 @@ using Rendanix.Caching;
 using Rendanix.DataAccess.SqlSugar;
 using Rendanix.DataAccess.SqlSugar.Configuration;
 using Rendanix.DataAccess.SqlSugar.Filters;
-using Rendanix.DependencyInjection;
-using Rendanix.Enums;
 using Rendanix.Model;
 using Rendanix.Model.Logs;
 using Rendanix.Model.Request;
@@ -15,7 +13,6 @@ using Furion;
 using Furion.DependencyInjection;
 using Furion.Extensions;
 using Furion.JsonSerialization;
-using Furion.Logging.Extensions;
 using Mapster;
 using Microsoft.AspNetCore.Http;
 using Microsoft.Extensions.DependencyInjection;
@@ -480,14 +477,14 @@ public static class SqlSugarScopeProviderExtension
         var maxDataScope = 1;
         var userId = App.User?.FindFirst("UserId")?.Value;
         if (string.IsNullOrWhiteSpace(userId)) return maxDataScope;
-        maxDataScope = App.GetRequiredService<ICacheService>().Get<int>($"sys_role_maxDataScope:{userId}");
+        maxDataScope = App.GetRequiredService<Rendanix.Caching.ICacheService>().Get<int>($"sys_role_maxDataScope:{userId}");
         if (maxDataScope == 0)
         {
             Scoped.Create((_, scope) =>
             {
                 var serviceProvider = scope.ServiceProvider;
                 serviceProvider.GetRequiredService<IOrganizationClient>().GetUserOrgIdsAsync().GetAwaiter().GetResult();
-                maxDataScope = serviceProvider.GetRequiredService<ICacheService>().Get<int>($"sys_role_maxDataScope:{userId}");
+                maxDataScope = serviceProvider.GetRequiredService<Rendanix.Caching.ICacheService>().Get<int>($"sys_role_maxDataScope:{userId}");
             });
         }
         var cacheKey = $"db:{db.CurrentConnectionConfig.ConfigId}:dataScope:{userId}";
@@ -610,7 +607,9 @@ public static class SqlSugarScopeProviderExtension
         if (entityInfo != null && factory != null)
         {
             var criterion = factory.Create(AssessmentProgram);
-            var properties = entityInfo.GetType().GetProperties(BindingFlags.Public | BindingFlags.Instance)
+            // The entity's own fields are hashed, not those of the DataFilterModel that carries it.
+            object entity = entityInfo.EntityValue;
+            var properties = entity.GetType().GetProperties(BindingFlags.Public | BindingFlags.Instance)
                 .Where(p => p.GetCustomAttribute<OrderIgnoreAttribute>() == null)
                 .OrderBy(p => p.Name)
                 .ToList();
@@ -618,7 +617,7 @@ public static class SqlSugarScopeProviderExtension
 
             foreach (var property in properties)
             {
-                var propValue = property.GetValue(entityInfo)?.ToString() ?? string.Empty;
+                var propValue = property.GetValue(entity)?.ToString() ?? string.Empty;
                 dataIntegrityBuilder.Append($"{property.Name}={propValue}&");
             }
 
@@ -628,10 +627,10 @@ public static class SqlSugarScopeProviderExtension
 
             var dataIntegrityValue = criterion.IntefrityProtection(dataIntegrityBuilder.ToString());
 
-            var targetProperty = entityInfo.GetType().GetProperty("IntegrityValue");
+            var targetProperty = entity.GetType().GetProperty("IntegrityValue");
             if (targetProperty != null && targetProperty.CanWrite)
             {
-                targetProperty.SetValue(entityInfo, dataIntegrityValue);
+                targetProperty.SetValue(entity, dataIntegrityValue);
             }
         }
     }

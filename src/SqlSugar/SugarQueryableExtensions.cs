@@ -48,9 +48,15 @@ public static class SugarQueryableExtensions
                         var propName = default(MemberExpression);
                         var orderByType = OrderByType.Asc;
 
-                        // The field must be a direct member access. Other argument shapes leave
+                        // The field must be a member access; a value-typed field arrives boxed
+                        // in a conversion, which is unwrapped. Other argument shapes leave
                         // propName null, and the entry adds no ordering.
-                        if (newExpression.Arguments[0] is MemberExpression nameMemberExpression)
+                        var fieldExpression = newExpression.Arguments[0];
+                        if (fieldExpression is UnaryExpression { NodeType: ExpressionType.Convert } convertExpression)
+                        {
+                            fieldExpression = convertExpression.Operand;
+                        }
+                        if (fieldExpression is MemberExpression nameMemberExpression)
                         {
                             propName = nameMemberExpression;
                         }
@@ -68,7 +74,7 @@ public static class SugarQueryableExtensions
 
                         if (propName != null)
                         {
-                            var propertyAccess = Expression.Lambda<Func<T, object>>(propName, param);
+                            var propertyAccess = Expression.Lambda<Func<T, object>>(Expression.Convert(propName, typeof(object)), param);
                             queryable = queryable.OrderBy(propertyAccess, orderByType);
                         }
                     }

@@ -1,9 +1,11 @@
 using Rendanix.DataAccess.SqlSugar;
+using Rendanix.DataAccess.SqlSugar.Caching;
 using Mapster;
 using Microsoft.Extensions.DependencyInjection;
 using System.Collections.Generic;
 using System.Linq;
 using System;
+using System.Reflection;
 using SqlSugar;
 using Rendanix.DataAccess.SqlSugar.Configuration;
 using Rendanix.DataAccess.SqlSugar.Options;
@@ -18,6 +20,62 @@ namespace Microsoft.Extensions.DependencyInjection;
 public static class ServiceCollectionExtensions
 {
     private static IServiceCollection _services;
+
+    /// <summary>
+    /// 注册 SqlSugar 数据访问层
+    /// </summary>
+    /// <param name="services"></param>
+    /// <returns></returns>
+    public static IServiceCollection AddSqlSugar(this IServiceCollection services)
+    {
+        _services = services;
+        SqlSugarContext.DbConnectionOptions = App.GetConfig<DbConnectionOptions>("DbConnection", true);
+        var configs = SqlSugarContext.DbConnectionOptions.ConnectionConfigs;
+
+        // SetDbConfig looks the data cache up in the collection, so it is registered first.
+        services.AddSingleton<ICacheService, SqlSugarCache>();
+        configs.ForEach(SetDbConfig);
+
+        var db = CreateSqlSugarClient(configs);
+        SqlSugarContext.Tenant = db;
+        configs.ForEach(config => InitDatabase(db, config));
+
+        services.AddScoped<ISqlSugarContext, SqlSugarContext>();
+        services.AddScoped(provider => provider.GetRequiredService<ISqlSugarContext>().Context);
+        services.AddScoped(typeof(ISqlSugarRepository<>), typeof(SqlSugarRepository<>));
+        services.AddScoped(typeof(SqlSugarRepository<>));
+        services.AddScoped<Furion.DatabaseAccessor.IUnitOfWork, SqlSugarUnitOfWork>();
+        return services;
+    }
+
+    /// <summary>
+    /// 按连接配置初始化库、表和外键
+    /// </summary>
+    private static void InitDatabase(SqlSugarClient db, DbConnectionConfig config)
+    {
+        var provider = db.GetConnection(config.ConfigId);
+        if (config.DbSettings?.EnableInitDb == true) provider.DbMaintenance.CreateDatabase();
+        var tableSettings = config.TableSettings;
+        var initForeignKey = tableSettings?.EnableInitForeignKey ?? tableSettings?.EnableInitTable == true;
+        if (tableSettings?.EnableInitTable != true && !initForeignKey) return;
+
+        var configId = config.ConfigId.ToString();
+        var entityTypes = App.EffectiveTypes
+            .Where(u => !u.IsInterface && !u.IsAbstract && u.IsClass && u.IsDefined(typeof(SugarTable), false) && !u.IsDefined(typeof(IgnoreTableAttribute), false))
+            .Where(u => (u.GetCustomAttribute<TenantAttribute>()?.configId.ToString() ?? "1300000000001") == configId)
+            .ToList();
+        if (tableSettings.EnableInitTable)
+        {
+            foreach (var entityType in entityTypes)
+            {
+                if (entityType.IsDefined(typeof(SplitTableAttribute), false))
+                    provider.CodeFirst.SplitTables().InitTables(entityType);
+                else
+                    provider.CodeFirst.InitTables(entityType);
+            }
+        }
+        if (initForeignKey) provider.DbMaintenance.AddForeignKeys(entityTypes);
+    }
 
     /// <summary>
     /// Depends on _services having been set beforehand; this method does not assign it.

@@ -1,0 +1,8 @@
+namespace Rendanix.DataAccess.Filters;
+
+/// <summary>
+/// 实体过滤器标记接口
+/// </summary>
+public interface IEntityFilter
+{
+}

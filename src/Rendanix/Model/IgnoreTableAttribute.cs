@@ -1,0 +1,9 @@
+namespace Rendanix.Model;
+
+/// <summary>
+/// 忽略建表的实体标记
+/// </summary>
+[AttributeUsage(AttributeTargets.Class)]
+public sealed class IgnoreTableAttribute : Attribute
+{
+}

@@ -1,0 +1,9 @@
+namespace Rendanix.Model;
+
+/// <summary>
+/// 系统表标记
+/// </summary>
+[AttributeUsage(AttributeTargets.Class)]
+public sealed class SysTableAttribute : Attribute
+{
+}
