@@ -115,10 +115,13 @@ start_server() {
   fi
 
   say "starting mariadbd (data in $DATA, log in $LOG)"
+  # Table names compare without case, as on the servers the code is written for: a name given
+  # in another case than the created one (e.g. an underlined "temp..." read back as "Temp...")
+  # still finds its table.
   local start=(
     "$MARIADBD" --user=root --datadir="$DATA" --socket="$SOCKET"
     --pid-file="$PIDFILE" --port="$PORT" --bind-address="$HOST"
-    --skip-name-resolve --log-error="$LOG"
+    --skip-name-resolve --log-error="$LOG" --lower-case-table-names=1
     --character-set-server=utf8mb4 --collation-server=utf8mb4_general_ci
   )
   # Detached: own session, no terminal, no inherited stdin/stdout/stderr.

@@ -26,3 +26,32 @@ public class RegistrationTests
         Assert.IsType<SqlSugarUnitOfWork>(scope.ServiceProvider.GetRequiredService<IUnitOfWork>());
     }
 }
+
+public class ContextTests
+{
+    [Fact]
+    public async Task Context_takes_the_main_or_the_tenants_database_and_rolls_back_when_disposed()
+    {
+        TestHost.Start();
+        TestHost.Clear("test_note");
+        using (var scope = TestHost.Request())
+            Assert.Equal(TestHost.Main, scope.ServiceProvider.GetRequiredService<ISqlSugarClient>().CurrentConnectionConfig.ConfigId);
+        using (var scope = TestHost.Request("TenantId", "5"))
+            Assert.Equal("tenant_db", scope.ServiceProvider.GetRequiredService<ISqlSugarClient>().CurrentConnectionConfig.ConfigId);
+
+        using (TestHost.Request())
+        {
+            var context = new SqlSugarContext();
+            context.Context.Ado.BeginTran();
+            context.Context.Insertable(new TestNote { Text = "pending" }).ExecuteCommand();
+            await context.DisposeAsync();
+        }
+        Assert.Empty(TestHost.All<TestNote>());
+    }
+}
+
+/// <summary>The back end's tenant service: tenant 5 lives in the tenant connection, others in the main one.</summary>
+public class TestTenantService : IDBTenantService
+{
+    public ISqlSugarClient GetTenantDbConnectionScope(long tenantId) => tenantId == 5 ? SqlSugarContext.Tenant.GetConnectionScope("tenant_db") : null;
+}

@@ -25,7 +25,7 @@ public static class TestHost
         configure?.Invoke(services);
         services.AddSqlSugar();
         App.RootServices = services.BuildServiceProvider();
-        App.GetRequiredService<IHttpContextAccessor>().HttpContext = null;
+        Accessor.HttpContext = null;
         return App.RootServices;
     }
 
@@ -41,8 +41,22 @@ public static class TestHost
             User = new ClaimsPrincipal(new ClaimsIdentity(claims.Chunk(2).Select(c => new Claim(c[0], c[1])), "test"))
         };
         foreach (var header in headers ?? new()) context.Request.Headers[header.Key] = header.Value;
-        App.GetRequiredService<IHttpContextAccessor>().HttpContext = context;
-        return scope;
+        Accessor.HttpContext = context;
+        return new RequestScope(scope);
+    }
+
+    private static IHttpContextAccessor Accessor => App.RootServices.GetRequiredService<IHttpContextAccessor>();
+
+    /// <summary>Ends the request: the HttpContext goes with the scope.</summary>
+    private sealed class RequestScope(IServiceScope scope) : IServiceScope
+    {
+        public IServiceProvider ServiceProvider => scope.ServiceProvider;
+
+        public void Dispose()
+        {
+            Accessor.HttpContext = null;
+            scope.Dispose();
+        }
     }
 
     public static SqlSugarRepository<T> Repository<T>(this IServiceScope scope) where T : class, IDataEntity, new()

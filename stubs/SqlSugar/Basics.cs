@@ -164,9 +164,10 @@ public sealed class SnowFlakeSingle
     }
 }
 
-/// <summary>A row of a one-column table.</summary>
+/// <summary>A row of a one-column table; its column is named like the runtime class's SugarColumn.</summary>
 public class SingleColumnEntity<T>
 {
+    [SugarColumn]
     public T ColumnName { get; set; }
 }
 
