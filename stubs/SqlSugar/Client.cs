@@ -98,7 +98,7 @@ public class SqlSugarProvider : ISqlSugarClient
 }
 
 /// <summary>A client over one or more connection configs; it is also the tenant (transaction) API.</summary>
-public class SqlSugarClient : ISqlSugarClient, ITenant
+public class SqlSugarClient : DelegatingClient, ITenant
 {
     private readonly List<ConnectionConfig> _configs;
     private readonly Action<SqlSugarClient> _configure;
@@ -184,29 +184,10 @@ public class SqlSugarClient : ISqlSugarClient, ITenant
         }
     }
 
-    public IAdo Ado => Current.Ado;
-    public AopProvider Aop => Current.Aop;
-    public QueryFilterProvider QueryFilter => Current.QueryFilter;
-    public ConnectionConfig CurrentConnectionConfig => Current.CurrentConnectionConfig;
-    public EntityMaintenance EntityMaintenance => Current.EntityMaintenance;
-    public CodeFirstProvider CodeFirst => Current.CodeFirst;
-    public IDbMaintenance DbMaintenance => Current.DbMaintenance;
-    public ISqlSugarClient CopyNew() => Current.CopyNew();
-    public ITenant AsTenant() => this;
-    public ISugarQueryable<T> Queryable<T>() => Current.Queryable<T>();
-    public IInsertable<T> Insertable<T>(T entity) where T : class, new() => Current.Insertable(entity);
-    public IInsertable<T> Insertable<T>(List<T> entities) where T : class, new() => Current.Insertable(entities);
-    public IInsertable<T> Insertable<T>(T[] entities) where T : class, new() => Current.Insertable(entities);
-    public IUpdateable<T> Updateable<T>() where T : class, new() => Current.Updateable<T>();
-    public IUpdateable<T> Updateable<T>(T entity) where T : class, new() => Current.Updateable(entity);
-    public IUpdateable<T> Updateable<T>(List<T> entities) where T : class, new() => Current.Updateable(entities);
-    public IUpdateable<T> Updateable<T>(T[] entities) where T : class, new() => Current.Updateable(entities);
-    public IDeleteable<T> Deleteable<T>() where T : class, new() => Current.Deleteable<T>();
-    public IDeleteable<T> Deleteable<T>(List<T> entities) where T : class, new() => Current.Deleteable(entities);
-    public DynamicBuilder DynamicBuilder() => Current.DynamicBuilder();
-    public IFastest<T> Fastest<T>() where T : class, new() => Current.Fastest<T>();
+    protected override SqlSugarProvider Target => Current;
+    public override ITenant AsTenant() => this;
 
-    public void Dispose()
+    public override void Dispose()
     {
         lock (_providers)
         {
@@ -218,33 +199,42 @@ public class SqlSugarClient : ISqlSugarClient, ITenant
 }
 
 /// <summary>A connection scope: works through the provider of a client that it owns.</summary>
-public class SqlSugarScopeProvider : ISqlSugarClient
+public class SqlSugarScopeProvider : DelegatingClient
 {
     internal SqlSugarScopeProvider(SqlSugarProvider context) => ScopedContext = context;
 
     public SqlSugarProvider ScopedContext { get; }
 
-    public IAdo Ado => ScopedContext.Ado;
-    public AopProvider Aop => ScopedContext.Aop;
-    public QueryFilterProvider QueryFilter => ScopedContext.QueryFilter;
-    public ConnectionConfig CurrentConnectionConfig => ScopedContext.CurrentConnectionConfig;
-    public EntityMaintenance EntityMaintenance => ScopedContext.EntityMaintenance;
-    public CodeFirstProvider CodeFirst => ScopedContext.CodeFirst;
-    public IDbMaintenance DbMaintenance => ScopedContext.DbMaintenance;
-    public ISqlSugarClient CopyNew() => ScopedContext.CopyNew();
-    public ITenant AsTenant() => ScopedContext.Root;
-    public ISugarQueryable<T> Queryable<T>() => ScopedContext.Queryable<T>();
-    public IInsertable<T> Insertable<T>(T entity) where T : class, new() => ScopedContext.Insertable(entity);
-    public IInsertable<T> Insertable<T>(List<T> entities) where T : class, new() => ScopedContext.Insertable(entities);
-    public IInsertable<T> Insertable<T>(T[] entities) where T : class, new() => ScopedContext.Insertable(entities);
-    public IUpdateable<T> Updateable<T>() where T : class, new() => ScopedContext.Updateable<T>();
-    public IUpdateable<T> Updateable<T>(T entity) where T : class, new() => ScopedContext.Updateable(entity);
-    public IUpdateable<T> Updateable<T>(List<T> entities) where T : class, new() => ScopedContext.Updateable(entities);
-    public IUpdateable<T> Updateable<T>(T[] entities) where T : class, new() => ScopedContext.Updateable(entities);
-    public IDeleteable<T> Deleteable<T>() where T : class, new() => ScopedContext.Deleteable<T>();
-    public IDeleteable<T> Deleteable<T>(List<T> entities) where T : class, new() => ScopedContext.Deleteable(entities);
-    public DynamicBuilder DynamicBuilder() => ScopedContext.DynamicBuilder();
-    public IFastest<T> Fastest<T>() where T : class, new() => ScopedContext.Fastest<T>();
+    protected override SqlSugarProvider Target => ScopedContext;
+    public override ITenant AsTenant() => ScopedContext.Root;
+    public override void Dispose() => ScopedContext.Root.Dispose();
+}
 
-    public void Dispose() => ScopedContext.Root.Dispose();
+/// <summary>A client that works through one provider.</summary>
+public abstract class DelegatingClient : ISqlSugarClient
+{
+    protected abstract SqlSugarProvider Target { get; }
+
+    public IAdo Ado => Target.Ado;
+    public AopProvider Aop => Target.Aop;
+    public QueryFilterProvider QueryFilter => Target.QueryFilter;
+    public ConnectionConfig CurrentConnectionConfig => Target.CurrentConnectionConfig;
+    public EntityMaintenance EntityMaintenance => Target.EntityMaintenance;
+    public CodeFirstProvider CodeFirst => Target.CodeFirst;
+    public IDbMaintenance DbMaintenance => Target.DbMaintenance;
+    public ISqlSugarClient CopyNew() => Target.CopyNew();
+    public abstract ITenant AsTenant();
+    public ISugarQueryable<T> Queryable<T>() => Target.Queryable<T>();
+    public IInsertable<T> Insertable<T>(T entity) where T : class, new() => Target.Insertable(entity);
+    public IInsertable<T> Insertable<T>(List<T> entities) where T : class, new() => Target.Insertable(entities);
+    public IInsertable<T> Insertable<T>(T[] entities) where T : class, new() => Target.Insertable(entities);
+    public IUpdateable<T> Updateable<T>() where T : class, new() => Target.Updateable<T>();
+    public IUpdateable<T> Updateable<T>(T entity) where T : class, new() => Target.Updateable(entity);
+    public IUpdateable<T> Updateable<T>(List<T> entities) where T : class, new() => Target.Updateable(entities);
+    public IUpdateable<T> Updateable<T>(T[] entities) where T : class, new() => Target.Updateable(entities);
+    public IDeleteable<T> Deleteable<T>() where T : class, new() => Target.Deleteable<T>();
+    public IDeleteable<T> Deleteable<T>(List<T> entities) where T : class, new() => Target.Deleteable(entities);
+    public DynamicBuilder DynamicBuilder() => Target.DynamicBuilder();
+    public IFastest<T> Fastest<T>() where T : class, new() => Target.Fastest<T>();
+    public abstract void Dispose();
 }
