@@ -4,9 +4,8 @@ using Rendanix.DataAccess.SqlSugar.Integrity;
 namespace Rendanix.DataAccess.SqlSugar.Tests;
 
 [SugarTable("test_item")]
-public class TestItem : IFakeDeleteUser, ITenantId, ICreateOrgId
+public class TestItem : EntityBase, IFakeDeleteUser, ITenantId, ICreateOrgId
 {
-    [SugarColumn(IsPrimaryKey = true)] public long Id { get; set; }
     [SugarColumn(Length = 64)] public string Name { get; set; } = null!;
     [SugarColumn] public int Score { get; set; }
     [SugarColumn] public string? Remark { get; set; }

@@ -36,6 +36,16 @@ public class QueryHelperTests
         Assert.Equal(3, all.Count);
         Assert.Single(items.GetList());
 
+        var second = await db.Queryable<TestItem>().IgnoreTenant().GetPageListAsync(new PageRequest { Page = 2, Size = 1 }, i => i.Score > 1, i => i.Score, global::SqlSugar.OrderByType.Desc);
+        Assert.Equal((2, "c"), (second.Total, second.Items.Single().Name));
+
+        var a = items.GetFirst(i => i.Name == "a");
+        a.Score = 9;
+        a.Remark = "only this";
+        db.Updateable(a).OnlyUpdateColumn<TestItem, RemarkOnly>().ExecuteCommand();
+        var stored = items.GetFirst(i => i.Id == a.Id);
+        Assert.Equal(("only this", 3), (stored.Remark, stored.Score));
+
         var found = await db.Queryable<TestItem>().IgnoreTenant().BulkListQuery<TestItem, string>((i, t) => i.Name == t.ColumnName, new[] { "a", "c", "z" }, default);
         Assert.Equal("ac", string.Concat(found.Select(i => i.Name).Order()));
         Assert.DoesNotContain(TestHost.Db().DbMaintenance.GetTableInfoList(), t => t.Name.StartsWith("Temp"));
@@ -60,4 +70,9 @@ public class QueryHelperTests
         Assert.Null(rows["a"].ModifyBy);
         Assert.Equal(42L, rows["b"].ModifyBy);
     }
+}
+
+public class RemarkOnly
+{
+    public string Remark { get; set; }
 }
