@@ -7,9 +7,6 @@ namespace Furion.DependencyInjection
     /// <summary>Marks a class (or an interface it implements) for transient registration by AddInject.</summary>
     public interface ITransient { }
 
-    /// <summary>Marks a class (or an interface it implements) for scoped registration by AddInject.</summary>
-    public interface IScoped { }
-
     /// <summary>Marks a class (or an interface it implements) for singleton registration by AddInject.</summary>
     public interface ISingleton { }
 
@@ -24,13 +21,13 @@ namespace Microsoft.Extensions.DependencyInjection
     {
         private static readonly HashSet<Type> NotServiceTypes = new()
         {
-            typeof(ITransient), typeof(IScoped), typeof(ISingleton), typeof(IPrivateDependency),
+            typeof(ITransient), typeof(ISingleton), typeof(IPrivateDependency),
             typeof(IDisposable), typeof(IAsyncDisposable),
         };
 
         /// <summary>
         /// Adds IHttpContextAccessor, then registers every concrete, non-generic class of
-        /// <see cref="App.EffectiveTypes"/> that implements ITransient, IScoped or ISingleton
+        /// <see cref="App.EffectiveTypes"/> that implements ITransient or ISingleton
         /// (directly or through an interface) against each of its other interfaces, or against
         /// itself when it has none, with the marker's lifetime. Records the collection for App.
         /// </summary>
@@ -45,7 +42,6 @@ namespace Microsoft.Extensions.DependencyInjection
 
                 ServiceLifetime lifetime;
                 if (typeof(ISingleton).IsAssignableFrom(type)) lifetime = ServiceLifetime.Singleton;
-                else if (typeof(IScoped).IsAssignableFrom(type)) lifetime = ServiceLifetime.Scoped;
                 else if (typeof(ITransient).IsAssignableFrom(type)) lifetime = ServiceLifetime.Transient;
                 else continue;
 
