@@ -219,12 +219,19 @@ internal static class Rows
     public static List<T> Read<T>(SqlSugarProvider context, string tableName, IEnumerable<Type> clearedFilters = null, bool applyFilters = true)
     {
         var info = context.EntityMaintenance.GetEntityInfo(typeof(T));
-        var rows = context.AdoProvider.Query($"SELECT * FROM {Quote(TableOf(context, typeof(T), tableName))}");
-        var list = rows.Select(row => Materialize<T>(info, row)).ToList();
-        if (!applyFilters) return list;
+        var list = Query(context, typeof(T), tableName).Select(row => Materialize<T>(info, row)).ToList();
+        return applyFilters ? Filter(context, list, clearedFilters) : list;
+    }
+
+    public static List<Dictionary<string, object>> Query(SqlSugarProvider context, Type type, string tableName)
+        => context.AdoProvider.Query($"SELECT * FROM {Quote(TableOf(context, type, tableName))}");
+
+    /// <summary>The rows that the query filters for the entity type let through.</summary>
+    public static List<T> Filter<T>(SqlSugarProvider context, List<T> rows, IEnumerable<Type> clearedFilters = null)
+    {
         var filters = context.QueryFilter.Items
             .Where(f => f.AppliesTo(typeof(T)) && clearedFilters?.Any(c => c.IsAssignableFrom(f.type)) != true).ToList();
-        return filters.Count == 0 ? list : list.Where(row => filters.All(f => f.Test(row))).ToList();
+        return filters.Count == 0 ? rows : rows.Where(row => filters.All(f => f.Test(row))).ToList();
     }
 
     public static T Materialize<T>(EntityInfo info, Dictionary<string, object> row)

@@ -74,14 +74,8 @@ internal abstract class Writer<T>(SqlSugarProvider context)
     protected string KeyCondition(object entity, List<SugarParameter> parameters)
         => string.Join(" AND ", Keys.Select(k => $"`{k.DbColumnName}` = {Parameter(parameters, k.PropertyInfo.GetValue(entity)).ParameterName}"));
 
-    /// <summary>The rows of the table that the query filters let through, by key.</summary>
-    protected HashSet<string> FilteredKeys(bool enabled)
-    {
-        if (!enabled || !Context.QueryFilter.Items.Any(f => f.AppliesTo(typeof(T)))) return null;
-        return Rows.Read<T>(Context, TableName).Select(r => Rows.KeyOf(Info, r)).ToHashSet();
-    }
-
-    protected Dictionary<string, T> Snapshot() => Rows.Read<T>(Context, TableName, applyFilters: false)
+    /// <summary>Stored rows, as new entities, by key.</summary>
+    protected Dictionary<string, T> ByKey(List<Dictionary<string, object>> rows) => rows.Select(r => Rows.Materialize<T>(Info, r))
         .GroupBy(r => Rows.KeyOf(Info, r)).ToDictionary(g => g.Key, g => g.First());
 
     protected DiffLogTableInfo DiffRow(object entity) => new()
@@ -221,9 +215,13 @@ internal class UpdateableProvider<T>(SqlSugarProvider context, List<T> entities)
     public int ExecuteCommand()
     {
         var watch = Stopwatch.StartNew();
-        var allowed = FilteredKeys(Context.CurrentConnectionConfig.MoreSettings?.IsAutoUpdateQueryFilter == true);
-        var before = DiffLog ? Snapshot() : null;
-        var targets = entities ?? Rows.Read<T>(Context, TableName, applyFilters: false);
+        var filtered = Context.CurrentConnectionConfig.MoreSettings?.IsAutoUpdateQueryFilter == true
+            && Context.QueryFilter.Items.Any(f => f.AppliesTo(typeof(T)));
+        // One read of the table serves the filters, the rows to update and the diff's before rows.
+        var stored = filtered || DiffLog || entities == null ? Rows.Query(Context, typeof(T), TableName) : null;
+        var allowed = filtered ? Rows.Filter(Context, ByKey(stored).Values.ToList()).Select(r => Rows.KeyOf(Info, r)).ToHashSet() : null;
+        var before = DiffLog ? ByKey(stored) : null;
+        var targets = entities ?? ByKey(stored).Values.ToList();
         targets = targets.Where(t => _wheres.All(w => w(t)) && (allowed == null || allowed.Contains(Rows.KeyOf(Info, t)))).ToList();
         var count = 0;
         foreach (var entity in targets)
@@ -258,7 +256,7 @@ internal class UpdateableProvider<T>(SqlSugarProvider context, List<T> entities)
         Rows.RemoveDataCache(Context, Table);
         if (DiffLog)
         {
-            var after = Snapshot();
+            var after = ByKey(Rows.Query(Context, typeof(T), TableName));
             var keys = targets.Select(t => Rows.KeyOf(Info, t)).Where(k => before.ContainsKey(k) && after.ContainsKey(k)).ToList();
             RaiseDiff(DiffType.update, keys.Select(k => DiffRow(before[k])).ToList(), keys.Select(k => DiffRow(after[k])).ToList(), watch.Elapsed);
         }
