@@ -8,8 +8,6 @@ namespace Chinese
     [Flags]
     public enum PinyinFormat
     {
-        /// <summary>No formatting.</summary>
-        None = 0,
         /// <summary>Lowercase the output.</summary>
         LOWERCASE = 1,
         /// <summary>Leave the tones out.</summary>

@@ -56,8 +56,6 @@ public class AdoProvider : IAdo
         set => _connection = value;
     }
 
-    internal bool IsInTran => _transaction != null;
-
     public void BeginTran() => Begin(null);
     public void BeginTran(IsolationLevel isolationLevel) => Begin(isolationLevel);
     public Task BeginTranAsync() { Begin(null); return Task.CompletedTask; }

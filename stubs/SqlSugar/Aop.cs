@@ -72,8 +72,6 @@ public class TableFilterItem<T>
         FilterValue = expression;
     }
 
-    public TableFilterItem(Expression<Func<T, bool>> expression) : this(typeof(T), expression) { }
-
 #pragma warning disable IDE1006
     internal Type type { get; }
 #pragma warning restore IDE1006

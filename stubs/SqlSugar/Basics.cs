@@ -12,13 +12,13 @@ public enum DbType
     Vastbase, PolarDB, Doris, Xugu, GoldenDB, TDSQLForPGODBC, TDSQL, HANA
 }
 
-public enum InitKeyType { Attribute, SystemTable }
+public enum InitKeyType { Attribute }
 
 public enum OrderByType { Asc, Desc }
 
-public enum DataFilterType { UpdateByObject, InsertByObject, DeleteByObject }
+public enum DataFilterType { UpdateByObject, InsertByObject }
 
-public enum DiffType { insert, update, delete }
+public enum DiffType { insert, update }
 
 /// <summary>Names the table of an entity class.</summary>
 [AttributeUsage(AttributeTargets.Class, Inherited = true)]
@@ -27,7 +27,6 @@ public class SugarTable : Attribute
     public SugarTable() { }
     public SugarTable(string tableName) => TableName = tableName;
     public string TableName { get; set; }
-    public string TableDescription { get; set; }
 }
 
 /// <summary>Describes the column of an entity property.</summary>
@@ -58,11 +57,7 @@ public class TenantAttribute : Attribute
 [AttributeUsage(AttributeTargets.Class, Inherited = true)]
 public class SplitTableAttribute : Attribute { }
 
-public class SlaveConnectionConfig
-{
-    public int HitRate { get; set; } = 1;
-    public string ConnectionString { get; set; }
-}
+public class SlaveConnectionConfig { }
 
 public class ConnMoreSettings
 {
@@ -130,12 +125,10 @@ public class SqlSugarException : Exception
 /// <summary>A value that an async call fills, read after the await.</summary>
 public class RefAsync<T>
 {
-    public RefAsync() { }
     public RefAsync(T value) => Value = value;
     public T Value { get; set; }
     public static implicit operator RefAsync<T>(T value) => new(value);
     public static implicit operator T(RefAsync<T> value) => value.Value;
-    public override string ToString() => Value?.ToString();
 }
 
 /// <summary>Process-wide snowflake ids.</summary>
@@ -174,7 +167,6 @@ public class SingleColumnEntity<T>
 public class DbTableInfo
 {
     public string Name { get; set; }
-    public string Description { get; set; }
 }
 
 /// <summary>Where the last command was issued from.</summary>

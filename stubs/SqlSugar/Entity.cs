@@ -8,8 +8,6 @@ namespace SqlSugar;
 
 public class EntityInfo
 {
-    public string EntityName { get; set; }
-    public Type Type { get; set; }
     public string DbTableName { get; set; }
     public bool IsDisabledDelete { get; set; }
     public List<EntityColumnInfo> Columns { get; set; } = new();
@@ -26,7 +24,6 @@ public class EntityColumnInfo
     public bool IsIgnore { get; set; }
     public int Length { get; set; }
     public string ColumnDescription { get; set; }
-    public string DefaultValue { get; set; }
     public Type UnderType => Nullable.GetUnderlyingType(PropertyInfo.PropertyType) ?? PropertyInfo.PropertyType;
 }
 
@@ -46,8 +43,6 @@ public class EntityMaintenance
         var table = type.GetCustomAttribute<SugarTable>(true);
         var info = new EntityInfo
         {
-            Type = type,
-            EntityName = type.Name,
             DbTableName = string.IsNullOrWhiteSpace(table?.TableName) ? type.Name : table.TableName
         };
         var services = _config.ConfigureExternalServices;
@@ -65,8 +60,7 @@ public class EntityMaintenance
                 IsNullable = col?.IsNullable ?? false,
                 IsIgnore = col?.IsIgnore ?? false,
                 Length = col?.Length ?? 0,
-                ColumnDescription = col?.ColumnDescription,
-                DefaultValue = col?.DefaultValue
+                ColumnDescription = col?.ColumnDescription
             };
             services?.EntityService?.Invoke(p, column);
             info.Columns.Add(column);

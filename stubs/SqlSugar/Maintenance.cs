@@ -82,8 +82,8 @@ internal class DbMaintenanceProvider(SqlSugarProvider context) : IDbMaintenance
     public ISqlSugarClient Context => context;
 
     public List<DbTableInfo> GetTableInfoList(bool isCache = true) => context.AdoProvider
-        .Query("SELECT TABLE_NAME, TABLE_COMMENT FROM information_schema.TABLES WHERE TABLE_SCHEMA = DATABASE()")
-        .Select(r => new DbTableInfo { Name = r["TABLE_NAME"]?.ToString(), Description = r["TABLE_COMMENT"]?.ToString() }).ToList();
+        .Query("SELECT TABLE_NAME FROM information_schema.TABLES WHERE TABLE_SCHEMA = DATABASE()")
+        .Select(r => new DbTableInfo { Name = r["TABLE_NAME"]?.ToString() }).ToList();
 
     /// <summary>Creates the connection string's database (or the named one) when it is missing.</summary>
     public bool CreateDatabase(string databaseName = null)

@@ -33,7 +33,6 @@ public interface ISugarQueryable<T>
 public interface ISugarQueryable<T, T2>
 {
     ISugarQueryable<T, T2> AS<TTable>(string tableName);
-    List<T> ToList();
     Task<List<T>> ToListAsync(CancellationToken token = default);
 }
 

@@ -40,9 +40,4 @@ public class PagedList<T>
     /// 每页条数
     /// </summary>
     public int Size { get; }
-
-    /// <summary>
-    /// 总页数
-    /// </summary>
-    public int Pages => Size > 0 ? (int)((Total + (long)Size - 1) / Size) : 0;
 }
