@@ -9,7 +9,7 @@ namespace Rendanix.DataAccess.SqlSugar.Tests;
 public class AopTests
 {
     [Fact]
-    public void Diff_log_keeps_only_changed_columns_in_the_table_or_the_log_client()
+    public async Task Diff_log_keeps_only_changed_columns_in_the_table_or_the_log_client()
     {
         TestHost.Start();
         TestHost.Clear("test_item");
@@ -21,6 +21,7 @@ public class AopTests
             var item = items.GetFirst(i => i.Name == "before");
             item.Name = "after";
             Assert.Equal(1, items.UpdateWithDiffLog(item));
+            Assert.Equal(1, await TestHost.Db("tenant_db").UpdateWithDiffLogAsync(item));
         }
         var log = Assert.Single(TestHost.All<DiffLog>());
         Assert.Equal("update", log.DiffType);

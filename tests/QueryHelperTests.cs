@@ -35,6 +35,8 @@ public class QueryHelperTests
         items.RunWithoutFilter(() => all = items.GetList());
         Assert.Equal(3, all.Count);
         Assert.Single(items.GetList());
+        Assert.Throws<InvalidOperationException>(() => items.RunWithoutFilter(() => throw new InvalidOperationException()));
+        Assert.Single(items.GetList());
 
         var second = await db.Queryable<TestItem>().IgnoreTenant().GetPageListAsync(new PageRequest { Page = 2, Size = 1 }, i => i.Score > 1, i => i.Score, global::SqlSugar.OrderByType.Desc);
         Assert.Equal((2, "c"), (second.Total, second.Items.Single().Name));

@@ -25,6 +25,11 @@ public class RepositoryTests
         Assert.Equal("c", notes.GetSingle(n => n.Rank == 1).Text);
         Assert.Null(notes.GetSingle(n => n.Rank == 99));
         Assert.Throws<SqlSugarException>(() => notes.GetSingle(n => n.Rank > 1));
+        using (var cancel = new CancellationTokenSource())
+        {
+            Assert.Equal("c", (await notes.GetSingleAsync(n => n.Rank == 1, cancel.Token)).Text);
+            cancel.Cancel();
+        }
         var page = notes.GetPageList(n => n.Rank < 10, new PageRequest { Page = 2, Size = 1 }, n => new OrderByField(n.Rank));
         Assert.Equal((2, "b"), (page.Total, page.Items.Single().Text));
         var asyncPage = await notes.GetPageListAsync(n => true, new PageRequest { Page = 1, Size = 2 }, n => new OrderByField(n.Rank, OrderByType.Desc));

@@ -20,7 +20,7 @@ public class RuleTests
     }
 
     [Fact]
-    public void Headers_win_over_claims_and_missing_values_stay_null_or_empty()
+    public void Claims_win_over_headers_and_missing_values_stay_null_or_empty()
     {
         TestHost.Start();
         TestHost.Clear("test_item");
@@ -30,7 +30,7 @@ public class RuleTests
             scope.Repository<TestItem>().Insert(new[] { new TestItem { Name = "anonymous" } });
 
         var rows = TestHost.All<TestItem>().ToDictionary(i => i.Name);
-        Assert.Equal(8L, rows["header"].TenantId);
+        Assert.Equal(7L, rows["header"].TenantId);
         Assert.Equal((0L, null, 0L, null), (rows["anonymous"].TenantId, rows["anonymous"].CreateBy, rows["anonymous"].CreateOrgId, rows["anonymous"].CreateUserName));
     }
 
@@ -97,7 +97,7 @@ public class RuleTests
     }
 
     [Fact]
-    public void OrderBys_reads_a_literal_direction_and_skips_other_shapes()
+    public void OrderBys_keeps_priority_reads_any_direction_and_skips_other_shapes()
     {
         TestHost.Start();
         TestHost.Clear("test_note");
@@ -107,7 +107,8 @@ public class RuleTests
         var descending = OrderByType.Desc;
 
         Assert.Equal("cab", string.Concat(notes.GetList(n => new OrderByField(n.Rank, OrderByType.Desc)).Select(n => n.Text)));
-        Assert.Equal("bac", string.Concat(notes.GetList(n => new OrderByField(n.Rank, descending)).Select(n => n.Text)));
+        Assert.Equal("cab", string.Concat(notes.GetList(n => new OrderByField(n.Rank, descending)).Select(n => n.Text)));
+        Assert.Equal("bac", string.Concat(notes.GetList(n => new OrderByField(n.Rank), n => new OrderByField(n.Text, OrderByType.Desc)).Select(n => n.Text)));
         Assert.Equal("abc", string.Concat(notes.GetList(n => new OrderByField(n.Rank + 1, OrderByType.Desc), n => new OrderByField(n.Text)).Select(n => n.Text)));
     }
 }

@@ -76,6 +76,7 @@ public class MaintenanceTests
         TestHost.Db().Ado.ExecuteCommand("DROP DATABASE IF EXISTS `rendanix_tenant_init`");
 
         SqlSugarContext.Tenant.InitTenantDatabase(config);
+        Assert.True(SqlSugarContext.Tenant.GetConnectionScope("tenant_init").DbMaintenance.AddForeignKeys(typeof(TestChild)));
 
         var tables = SqlSugarContext.Tenant.GetConnectionScope("tenant_init").DbMaintenance.GetTableInfoList().Select(t => t.Name).Order().ToList();
         Assert.Equal(new[] { "test_child", "test_item", "test_note", "test_parent", "test_sealed" }, tables);

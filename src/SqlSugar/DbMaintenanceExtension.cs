@@ -182,16 +182,19 @@ namespace SqlSugar
         private static bool AddMySqlForeignKey(this IAdo ado, TableForeignKey key)
         {
             StringBuilder sb = new();
-            // The existing-constraint lookup filters on both constraint name and table name. A
-            // constraint with the same name on another table does not count.
-            sb.AppendFormat("SET @fk_exists = (SELECT COUNT(1) FROM information_schema.KEY_COLUMN_USAGE WHERE CONSTRAINT_NAME = '{0}' AND TABLE_NAME = '{1}');", key.ConstraintName, key.TableName);
+            // The existing-constraint lookup filters on constraint name, table name and the current
+            // database. A constraint with the same name on another table, or in another database,
+            // does not count.
+            sb.AppendFormat("SET @fk_exists = (SELECT COUNT(1) FROM information_schema.KEY_COLUMN_USAGE WHERE CONSTRAINT_NAME = '{0}' AND TABLE_NAME = '{1}' AND TABLE_SCHEMA = DATABASE());", key.ConstraintName, key.TableName);
             sb.AppendLine();
             // The drop is guarded by the count, so the add below runs against a table that no
-            // longer holds a constraint of that name.
-            sb.AppendLine("IF @fk_exists > 0 THEN");
-            sb.AppendFormat("    ALTER TABLE `{0}` DROP FOREIGN KEY `{1}`;", key.TableName, key.ConstraintName);
+            // longer holds a constraint of that name. MySQL allows IF only inside stored programs,
+            // so the guarded drop is a prepared statement, with a no-op when there is nothing to drop.
+            sb.AppendFormat("SET @fk_drop = IF(@fk_exists > 0, 'ALTER TABLE `{0}` DROP FOREIGN KEY `{1}`', 'DO 0');", key.TableName, key.ConstraintName);
             sb.AppendLine();
-            sb.AppendLine("END IF;");
+            sb.AppendLine("PREPARE fk_drop FROM @fk_drop;");
+            sb.AppendLine("EXECUTE fk_drop;");
+            sb.AppendLine("DEALLOCATE PREPARE fk_drop;");
             sb.AppendLine();
             // The add always follows the drop in the same script. This order lets an existing
             // constraint be replaced rather than rejected as a duplicate name.
@@ -765,12 +768,6 @@ namespace SqlSugar
             sb.AppendLine();
             sb.AppendFormat("ALTER TABLE {0} ", key.TableName);
             sb.AppendFormat("ADD CONSTRAINT {0} FOREIGN KEY ({1}) REFERENCES {2} ({3}) ", key.ConstraintName, key.ColumnName, key.ForeignTableName, key.ForeignColumnName);
-            // When IsCheck is false, NOT VALID skips validation of existing rows. New rows are
-            // still checked.
-            if (!key.IsCheck)
-            {
-                sb.Append(" NOT VALID");
-            }
             if (key.UpdateRule != ForeignKeyRule.None)
             {
                 switch (key.UpdateRule)
@@ -806,6 +803,12 @@ namespace SqlSugar
                         sb.Append(" ON DELETE NO ACTION");
                         break;
                 }
+            }
+            // When IsCheck is false, NOT VALID skips validation of existing rows. New rows are
+            // still checked. It follows the ON UPDATE/ON DELETE clauses.
+            if (!key.IsCheck)
+            {
+                sb.Append(" NOT VALID");
             }
             sb.Append(";");
             ado.ExecuteCommand(sb.ToString());

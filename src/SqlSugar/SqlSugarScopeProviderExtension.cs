@@ -327,7 +327,8 @@ public static class SqlSugarScopeProviderExtension
         if (!config.DbSettings.EnableDiffLog) return db;
         db.Aop.OnDiffLogEvent = async (u) =>
         {
-            for (int i = 0; i < u.AfterData.Count; i++)
+            // An insert has no before data to compare with.
+            for (int i = 0; u.BeforeData != null && i < u.AfterData.Count; i++)
             {
                 List<DiffLogColumnInfo> afterColumns = u.AfterData[i].Columns;
                 List<DiffLogColumnInfo> beforeColumns = u.BeforeData[i].Columns;
@@ -365,6 +366,7 @@ public static class SqlSugarScopeProviderExtension
 
             Console.ForegroundColor = ConsoleColor.Red;
             Console.WriteLine($"{DateTime.Now.ToString()}\r\n*****开始差异日志*****\r\n{Environment.NewLine}{JSON.Serialize(request)}{Environment.NewLine}*****结束差异日志*****\r\n");
+            Console.ResetColor();
         };
         return db;
     }
@@ -536,14 +538,15 @@ public static class SqlSugarScopeProviderExtension
         // 兼容 HTTP请求 from-data,emumlate请求value=0，无法使用HasValue判断
         if (App.HttpContext != null)
         {
+            // The token's claim wins; a request header is read only when the token has no such claim.
             StringValues valueStr = string.Empty;
-            if (string.IsNullOrWhiteSpace(value) && App.HttpContext.Request.Headers.TryGetValue(type, out valueStr))
-            {
-                value = valueStr;
-            }
             if (string.IsNullOrWhiteSpace(value))
             {
                 value = App.HttpContext.User.FindFirst(type)?.Value;
+            }
+            if (string.IsNullOrWhiteSpace(value) && App.HttpContext.Request.Headers.TryGetValue(type, out valueStr))
+            {
+                value = valueStr;
             }
         }
         return !string.IsNullOrWhiteSpace(value) ? ((object)value).ChangeType<TValue>() : default;

@@ -33,9 +33,9 @@ public static class SugarQueryableExtensions
         if (orderByExpressions.HasVal())
         {
             ParameterExpression param = Expression.Parameter(typeof(T));
-            // The expressions are applied in reverse array order, so the last one is added to the
-            // query first and the first one is added last.
-            foreach (var orderByExpression in orderByExpressions.Reverse())
+            // The expressions are applied in array order; each OrderBy adds a sort key after the
+            // earlier ones, so the first expression is the primary key.
+            foreach (var orderByExpression in orderByExpressions)
             {
                 // Only bodies that are constructor calls, such as new OrderByField(...), are read.
                 // Any other body, or a null entry, is skipped without an error.
@@ -60,12 +60,11 @@ public static class SugarQueryableExtensions
                         {
                             propName = nameMemberExpression;
                         }
-                        // The direction is read only when it is a literal constant. A captured
-                        // variable reaches this point as a member access, not a constant, so it
-                        // sorts ascending.
-                        if (newExpression.Arguments.Count > 1 && newExpression.Arguments[1] is ConstantExpression orderVal)
+                        // The direction is evaluated, so a literal and a captured variable (such as
+                        // one taken from a request) both count.
+                        if (newExpression.Arguments.Count > 1)
                         {
-                            if (orderVal.Value is Rendanix.Model.OrderByType orderByVal)
+                            if (Expression.Lambda(newExpression.Arguments[1]).Compile().DynamicInvoke() is Rendanix.Model.OrderByType orderByVal)
                             {
                                 // Any model value other than Desc is mapped to ascending.
                                 orderByType = orderByVal == Rendanix.Model.OrderByType.Desc ? OrderByType.Desc : OrderByType.Asc;
@@ -770,6 +769,7 @@ public static class SugarQueryableExtensions
     /// <returns></returns>
     public static Task<int> UpdateWithDiffLogAsync<T>(this ISqlSugarClient db, T entity, bool ignoreAllNullColumns = true) where T : class, IDataEntity, new()
         => db.Updateable(entity)
+             .AS()
              .IgnoreColumns(ignoreAllNullColumns)
              .EnableDiffLogEvent()
              .ExecuteCommandAsync();
@@ -883,10 +883,16 @@ public static class SugarQueryableExtensions
     {
         // Query filters are cleared and backed up here, so the action's queries run without
         // filters, tenant and soft-delete filters included. They are restored once the action
-        // returns.
+        // returns or throws.
         repository.Context.QueryFilter.ClearAndBackup();
-        action.Invoke();
-        repository.Context.QueryFilter.Restore();
+        try
+        {
+            action.Invoke();
+        }
+        finally
+        {
+            repository.Context.QueryFilter.Restore();
+        }
     }
 
     /// <summary>

@@ -234,16 +234,23 @@ public class SqlSugarRepository<TEntity> : SimpleClient<TEntity>, ISqlSugarRepos
     }
 
     ///<inheritdoc cref="ISqlSugarClient IQueryable{T}"/>
-    public Task<TEntity> GetSingleAsync(Expression<Func<TEntity, bool>> whereExpression, CancellationToken token,
+    public async Task<TEntity> GetSingleAsync(Expression<Func<TEntity, bool>> whereExpression, CancellationToken token,
         params Expression<Func<TEntity, OrderByField>>[] orderByExpressions)
     {
-        // The token is set on the shared Ado object rather than passed to SingleAsync, so it stays
-        // on the client and also affects later commands on it.
+        // The token is set on the shared Ado object rather than passed to SingleAsync, so it is
+        // reset once the query ends, and later commands on the client don't inherit it.
         Context.Ado.CancellationToken = token;
 
         var query = Context.Queryable<TEntity>().OrderBys(orderByExpressions);
 
-        return query.SingleAsync(whereExpression);
+        try
+        {
+            return await query.SingleAsync(whereExpression);
+        }
+        finally
+        {
+            Context.Ado.CancellationToken = default;
+        }
     }
 
     ///<inheritdoc cref="ISqlSugarClient IInsertable{T}"/>
