@@ -60,11 +60,13 @@ public static class SugarQueryableExtensions
                         {
                             propName = nameMemberExpression;
                         }
-                        // The direction is evaluated, so a literal and a captured variable (such as
-                        // one taken from a request) both count.
+                        // A literal direction is read as it is; any other, such as a captured
+                        // variable taken from a request, is evaluated.
                         if (newExpression.Arguments.Count > 1)
                         {
-                            if (Expression.Lambda(newExpression.Arguments[1]).Compile().DynamicInvoke() is Rendanix.Model.OrderByType orderByVal)
+                            var orderArg = newExpression.Arguments[1];
+                            var orderVal = orderArg is ConstantExpression constant ? constant.Value : Expression.Lambda(orderArg).Compile().DynamicInvoke();
+                            if (orderVal is Rendanix.Model.OrderByType orderByVal)
                             {
                                 // Any model value other than Desc is mapped to ascending.
                                 orderByType = orderByVal == Rendanix.Model.OrderByType.Desc ? OrderByType.Desc : OrderByType.Asc;
