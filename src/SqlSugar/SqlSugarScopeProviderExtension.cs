@@ -605,11 +605,11 @@ public static class SqlSugarScopeProviderExtension
     /// <param name="factory"></param>
     public static void SetDataIntegrityValue(DataFilterModel entityInfo, IDataPasswordAssessmentFactory factory)
     {
-        var AssessmentProgram = App.GetConfig<string>("CryptogramAssessment:AssessmentProgram", false);
+        var assessmentProgram = App.GetConfig<string>("CryptogramAssessment:AssessmentProgram", false);
 
         if (entityInfo != null && factory != null)
         {
-            var criterion = factory.Create(AssessmentProgram);
+            var criterion = factory.Create(assessmentProgram);
             // The entity's own fields are hashed, not those of the DataFilterModel that carries it.
             object entity = entityInfo.EntityValue;
             var properties = entity.GetType().GetProperties(BindingFlags.Public | BindingFlags.Instance)
@@ -628,7 +628,7 @@ public static class SqlSugarScopeProviderExtension
             if (dataIntegrityBuilder.Length > 0)
                 dataIntegrityBuilder.Length--;
 
-            var dataIntegrityValue = criterion.IntefrityProtection(dataIntegrityBuilder.ToString());
+            var dataIntegrityValue = criterion.IntegrityProtection(dataIntegrityBuilder.ToString());
 
             var targetProperty = entity.GetType().GetProperty("IntegrityValue");
             if (targetProperty != null && targetProperty.CanWrite)

@@ -10,5 +10,5 @@ public interface IDataPasswordAssessment
     /// </summary>
     /// <param name="text">原文</param>
     /// <returns>摘要值</returns>
-    string IntefrityProtection(string text);
+    string IntegrityProtection(string text);
 }

@@ -14,7 +14,7 @@ public sealed class Sha256DataPasswordAssessment : IDataPasswordAssessment
     public const string ProgramName = "SHA256";
 
     /// <inheritdoc />
-    public string IntefrityProtection(string text)
+    public string IntegrityProtection(string text)
     {
         ArgumentNullException.ThrowIfNull(text);
         return Convert.ToHexStringLower(SHA256.HashData(Encoding.UTF8.GetBytes(text)));
