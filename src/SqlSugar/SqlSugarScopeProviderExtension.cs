@@ -365,7 +365,7 @@ public static class SqlSugarScopeProviderExtension
             }
 
             Console.ForegroundColor = ConsoleColor.Red;
-            Console.WriteLine($"{DateTime.Now.ToString()}\r\n*****开始差异日志*****\r\n{Environment.NewLine}{JSON.Serialize(request)}{Environment.NewLine}*****结束差异日志*****\r\n");
+            Console.WriteLine($"{DateTime.Now}\r\n*****开始差异日志*****\r\n{Environment.NewLine}{JSON.Serialize(request)}{Environment.NewLine}*****结束差异日志*****\r\n");
             Console.ResetColor();
         };
         return db;
@@ -549,7 +549,7 @@ public static class SqlSugarScopeProviderExtension
                 value = valueStr;
             }
         }
-        return !string.IsNullOrWhiteSpace(value) ? ((object)value).ChangeType<TValue>() : default;
+        return !string.IsNullOrWhiteSpace(value) ? value.ChangeType<TValue>() : default;
     }
 
     /// <summary>

@@ -34,10 +34,9 @@ public class SqlSugarContext : ISqlSugarContext, IDisposable, IAsyncDisposable
     /// </summary>
     public SqlSugarContext()
     {
-        var iTenant = Tenant;
         // Always starts on the main tenant scope, so a request with no tenant claim keeps using
         // the main database.
-        _sqlSugarClient = iTenant.GetConnectionScope("1300000000001");
+        _sqlSugarClient = Tenant.GetConnectionScope("1300000000001");
 
         // 如果不是主租户，则采用添加数据库连接的形式切换租户
         var tenantId = App.User?.FindFirst("TenantId")?.Value;

@@ -105,7 +105,7 @@ public class SqlSugarRepository<TEntity> : SimpleClient<TEntity>, ISqlSugarRepos
     {
         // Filtering, ordering and paging are all handed to the ToPagedList extension, so the where
         // expression is not applied separately here.
-        return Context.Queryable<TEntity>().ToPagedList((whereExpression), request, orderByExpressions);
+        return Context.Queryable<TEntity>().ToPagedList(whereExpression, request, orderByExpressions);
     }
 
     ///<inheritdoc cref="ISqlSugarClient IInsertable{T}"/>
@@ -271,10 +271,10 @@ public class SqlSugarRepository<TEntity> : SimpleClient<TEntity>, ISqlSugarRepos
     public async Task<IEnumerable<long>> InsertReturnSnowflakeIdAsync(IEnumerable<TEntity> items, CancellationToken token = default)
     {
         // Empty input yields a null result, matching the synchronous version.
-        if (items.IsEmpty()) return await Task.FromResult((IEnumerable<long>)null);
+        if (items.IsEmpty()) return null;
         var insertObjs = items.ToList();
 
-        return (await (token == default ? base.InsertReturnSnowflakeIdAsync(insertObjs) : base.InsertReturnSnowflakeIdAsync(insertObjs, token)));
+        return await (token == default ? base.InsertReturnSnowflakeIdAsync(insertObjs) : base.InsertReturnSnowflakeIdAsync(insertObjs, token));
     }
 
     ///<inheritdoc cref="ISqlSugarClient IUpdateable{T}"/>

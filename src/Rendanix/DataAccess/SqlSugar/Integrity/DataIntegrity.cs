@@ -31,8 +31,6 @@ public class DataIntegrity : IDataEntity
     {
         // The base check always returns false; subclasses must override it to report a record as
         // valid.
-        var result = false;
-
-        return result;
+        return false;
     }
 }
