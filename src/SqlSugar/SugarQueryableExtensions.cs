@@ -700,12 +700,12 @@ public static class SugarQueryableExtensions
             // The requested name is matched against entity property names, ignoring case. The
             // database column name is then written into the SQL, so a property mapped to a
             // differently named column still sorts correctly.
-            var entity = queryable.Context.EntityMaintenance.GetEntityInfo<T>().Columns.FirstOrDefault(u => u.PropertyName.Equals(nowPagerRequest.Field, StringComparison.CurrentCultureIgnoreCase));
-            if (entity != null)
+            var column = queryable.Context.EntityMaintenance.GetEntityInfo<T>().Columns.FirstOrDefault(u => u.PropertyName.Equals(nowPagerRequest.Field, StringComparison.CurrentCultureIgnoreCase));
+            if (column != null)
             {
                 // Order must equal DescStr exactly, case included, to sort descending. Any other
                 // value sorts ascending.
-                sortStr = prefix + entity.DbColumnName + " " + (nowPagerRequest.Order == nowPagerRequest.DescStr ? "DESC" : "ASC");
+                sortStr = prefix + column.DbColumnName + " " + (nowPagerRequest.Order == nowPagerRequest.DescStr ? "DESC" : "ASC");
             }
             else if (IsPlainIdentifier(nowPagerRequest.Field))
             {
