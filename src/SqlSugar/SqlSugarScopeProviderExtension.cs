@@ -540,10 +540,7 @@ public static class SqlSugarScopeProviderExtension
         {
             // The token's claim wins; a request header is read only when the token has no such claim.
             StringValues valueStr = string.Empty;
-            if (string.IsNullOrWhiteSpace(value))
-            {
-                value = App.HttpContext.User.FindFirst(type)?.Value;
-            }
+            value = App.HttpContext.User.FindFirst(type)?.Value;
             if (string.IsNullOrWhiteSpace(value) && App.HttpContext.Request.Headers.TryGetValue(type, out valueStr))
             {
                 value = valueStr;
