@@ -237,8 +237,9 @@ public class SqlSugarRepository<TEntity> : SimpleClient<TEntity>, ISqlSugarRepos
     public async Task<TEntity> GetSingleAsync(Expression<Func<TEntity, bool>> whereExpression, CancellationToken token,
         params Expression<Func<TEntity, OrderByField>>[] orderByExpressions)
     {
-        // The token is set on the shared Ado object rather than passed to SingleAsync, so it is
-        // reset once the query ends, and later commands on the client don't inherit it.
+        // The token is set on the shared Ado object rather than passed to SingleAsync, so the
+        // earlier token, such as one a transaction set, is put back once the query ends.
+        var previousToken = Context.Ado.CancellationToken;
         Context.Ado.CancellationToken = token;
 
         var query = Context.Queryable<TEntity>().OrderBys(orderByExpressions);
@@ -249,7 +250,7 @@ public class SqlSugarRepository<TEntity> : SimpleClient<TEntity>, ISqlSugarRepos
         }
         finally
         {
-            Context.Ado.CancellationToken = default;
+            Context.Ado.CancellationToken = previousToken;
         }
     }
 
